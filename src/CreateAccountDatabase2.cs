@@ -19,7 +19,7 @@ namespace Beldevo.Year_2021_Rep.Module
     public class CreateAccountDatabase2 : BackgroundWorker
     {
         private ModelAccountInfo account;
-        private DataBaseOptions option = DataBaseOptions.SqlServer;
+        private DataBaseOptions option = DataBaseOptions.SQLServer;
         private string codePackagePath;
         private int year;
 

@@ -565,7 +565,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
                                 // SQL Server handles changed schools in a stored procedure. Other
                                 // databases go through ManageCode page by page.
-                                if (DataBaseHelper.Manager.DataBaseOption == DataBaseOptions.MS_SQL_SERVER)
+                                if (DataBaseHelper.Manager.DataBaseOption == DataBaseOptions.SQLServer)
                                 {
                                     ShowProcessMsg("处理账套【{0}】版本不一致学校,请耐心等待...", new object[] { targetAccountName });
                                     dalCode.Createschooldifferent_proc(targetDatabase);

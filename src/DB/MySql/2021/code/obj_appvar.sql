@@ -1,0 +1,2 @@
+;
+CREATE TABLE appvar (KeyName VARCHAR(50) PRIMARY KEY, Value VARCHAR(500));

@@ -1,0 +1,12 @@
+using Beldevo.Year_2021_Rep.Model.Account;
+
+namespace Beldevo.Year_2021_Rep.DataAccess.Account
+{
+    public interface IAccountDAL
+    {
+        /// <summary>
+        /// Returns the new AccountID.
+        /// </summary>
+        int Insert(ModelAccountInfo account);
+    }
+}

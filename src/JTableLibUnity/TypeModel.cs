@@ -1,0 +1,8 @@
+namespace Beldevo.Year_2021_Rep.JTableLibUnity
+{
+    public enum TypeModel
+    {
+        Region,
+        School
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+using Beldevo.Year_2021_Rep.Configuration;
+using Beldevo.Year_2021_Rep.DataAccess.SqlHelper;
+using Beldevo.Year_2021_Rep.Model.Enums;
+using Beldevo.Year_2021_Rep.Module;
+using Xunit;
+
+namespace Beldevo.Year_2021_Rep.Module.Tests
+{
+    /// <summary>
+    /// The tests share one MariaDB (BELDEVO_CONNECTION) and the static settings, so they run
+    /// one at a time; each test starts from fresh main and code databases of its own names.
+    /// </summary>
+    [CollectionDefinition("db", DisableParallelization = true)]
+    public class DbCollection { }
+
+    public static class TestDb
+    {
+        public const int Year = 2021;
+
+        public static void Reset(string prefix)
+        {
+            SqlHelper.DBMainName = prefix + "_main";
+            SqlHelper.DBCodeName = prefix + "_code";
+            SqlHelper.DBDataName = null;
+            ConnectionManager.Instance.ChangeDataBase(null);
+            foreach (var name in new[] { SqlHelper.DBMainName, SqlHelper.DBCodeName })
+            {
+                DataBaseHelper.ExecuteNonQuery("DROP DATABASE IF EXISTS " + DataBaseHelper.Quote(name));
+            }
+            Create(SqlHelper.DBMainName, "main.zip");
+            Create(SqlHelper.DBCodeName, "code.zip");
+        }
+
+        public static void Drop(string name)
+        {
+            DataBaseHelper.ExecuteNonQuery("DROP DATABASE IF EXISTS " + DataBaseHelper.Quote(name));
+        }
+
+        public static List<string> Create(string name, string package)
+        {
+            var creator = new CreateDatabase();
+            creator.Init(Year, name, package, DataBaseOptions.MySql);
+            return Run(creator, creator.Execute);
+        }
+
+        /// <summary>
+        /// Starts the worker, waits for it and returns its progress messages; an error of the
+        /// worker is thrown here.
+        /// </summary>
+        public static List<string> Run(BackgroundWorker worker, Action start)
+        {
+            var messages = new List<string>();
+            var done = new ManualResetEvent(false);
+            Exception error = null;
+            worker.ProgressChanged += (s, e) => { lock (messages) messages.Add(Convert.ToString(e.UserState)); };
+            worker.RunWorkerCompleted += (s, e) => { error = e.Error; done.Set(); };
+            start();
+            Assert.True(done.WaitOne(TimeSpan.FromMinutes(2)), "worker did not finish");
+            if (error != null)
+            {
+                throw new Exception("worker failed", error);
+            }
+            return messages;
+        }
+    }
+}
