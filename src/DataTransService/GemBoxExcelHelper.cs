@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using Beldevo.Year_2021_Rep.Model;
+
+// PLACEHOLDER: to be written (issue 5)
+namespace Beldevo.Year_2021_Rep.DataTransService
+{
+    public static class GemBoxExcelHelper
+    {
+        public static void ExportToExcel(string fileName, List<DataTable> tables, string[] sheetNames, object options) { throw new NotImplementedException(); }
+    }
+}
