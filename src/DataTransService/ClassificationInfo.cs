@@ -1,11 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using Beldevo.Year_2021_Rep.Model;
-
-// PLACEHOLDER: to be written (issue 5)
 namespace Beldevo.Year_2021_Rep.DataTransService
 {
-    public class ClassificationInfo { public string DQDM { get; set; } }
+    /// <summary>
+    /// One row of a classification table (regionclassificationinfo or schoolclassificationinfo):
+    /// the code of the region or school, and its classification.
+    /// </summary>
+    public class ClassificationInfo
+    {
+        public string DQDM { get; set; }
+
+        public string FLDM { get; set; }
+
+        public string FLMC { get; set; }
+    }
 }
