@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Threading;
 using Beldevo.Year_2021_Rep.Configuration;
@@ -27,7 +28,12 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             SqlHelper.DBCodeName = prefix + "_code";
             SqlHelper.DBDataName = null;
             ConnectionManager.Instance.ChangeDataBase(null);
-            foreach (var name in new[] { SqlHelper.DBMainName, SqlHelper.DBCodeName })
+            // Account year databases (jyjf2_<id>_...) restart from id 1 with the main database.
+            var names = DataBaseHelper.ExecuteDataTable("SELECT SCHEMA_NAME FROM information_schema.SCHEMATA WHERE SCHEMA_NAME LIKE 'jyjf2\\_%'")
+                .Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]).ToList();
+            names.Add(SqlHelper.DBMainName);
+            names.Add(SqlHelper.DBCodeName);
+            foreach (var name in names)
             {
                 DataBaseHelper.ExecuteNonQuery("DROP DATABASE IF EXISTS " + DataBaseHelper.Quote(name));
             }
