@@ -815,7 +815,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                                 // dqdm is remembered. Before continuing, the user is
                                                 // asked to confirm it; the last matching record
                                                 // wins.
-                                                time = region.DQDM == dqdm ? region.UpdateTime.ToString("yyyy-MM-dd hh:mm:ss") : time;
+                                                time = region.DQDM == dqdm ? region.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss") : time;
 
                                                 CacheRegions.Add(region);
 
@@ -858,7 +858,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                                 // The time can also come from any school in the
                                                 // account's region, so the last such school read
                                                 // overwrites the region's time.
-                                                time = school.DQDM == dqdm ? school.UpdateTime.ToString("yyyy-MM-dd hh:mm:ss") : time;
+                                                time = school.DQDM == dqdm ? school.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss") : time;
 
                                                 // An empty XXJGXZLBM is stored as "00" so the column
                                                 // never receives null or an empty string from the
@@ -1092,7 +1092,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                             {
                                                 if (!RegionDQDMCache.Contains(region.DQDM))
                                                 {
-                                                    time = region.DQDM == dqdm ? region.UpdateTime.ToString("yyyy-MM-dd hh:mm:ss") : time;
+                                                    time = region.DQDM == dqdm ? region.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss") : time;
 
                                                     CacheRegions.Add(region);
                                                     RegionDQDMCache.Add(region.DQDM);
@@ -1196,7 +1196,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                             {
                                                 if (!SchoolDQDMCache.Contains(school.XXDM))
                                                 {
-                                                    time = school.DQDM == dqdm ? school.UpdateTime.ToString("yyyy-MM-dd hh:mm:ss") : time;
+                                                    time = school.DQDM == dqdm ? school.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss") : time;
 
                                                     if (string.IsNullOrEmpty(school.XXJGXZLBM))
                                                         school.XXJGXZLBM = "00";
@@ -1485,10 +1485,9 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                     string[] schoolimportzxxs = schoolimportzxxRows[0].Get<string>("ChildXXDM").Split(new char[] { ',', '，' });
                     if (schoolzxxs.Length == schoolimportzxxs.Length)
                     {
-                        // Array.Exists gives true when at least one old child code appears in the
-                        // new list (ignoring case), and only then is the lists' equal length
-                        // confirmed.
-                        checkSchoolZXXitem = Array.Exists(schoolzxxs, itor => { return schoolimportzxxs.Contains(itor, StringComparer.OrdinalIgnoreCase); });
+                        // The lists of equal length are unchanged only when every old child code
+                        // appears in the new list (ignoring case).
+                        checkSchoolZXXitem = Array.TrueForAll(schoolzxxs, itor => { return schoolimportzxxs.Contains(itor, StringComparer.OrdinalIgnoreCase); });
                     }
                     else
                         checkSchoolZXXitem = false;
