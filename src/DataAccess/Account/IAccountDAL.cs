@@ -8,5 +8,10 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Account
         /// Returns the new AccountID.
         /// </summary>
         int Insert(ModelAccountInfo account);
+
+        /// <summary>
+        /// The account of that AccountID, or null when there is none.
+        /// </summary>
+        ModelAccountInfo Select(int accountID);
     }
 }

@@ -24,6 +24,27 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Data
                 new MySqlParameter("@DWMC", account.DWMC),
                 new MySqlParameter("@Type", account.Type)));
         }
+
+        public ModelAccountInfo Select(int accountID)
+        {
+            DataTable table = DataBaseHelper.ExecuteDataTable(
+                string.Format("SELECT AccountID, DQDM, DWDM, DWMC, Type FROM {0} WHERE AccountID = @AccountID",
+                    DataBaseHelper.Table(Configuration.SqlHelper.DBMainName, "accountinfo")),
+                new MySqlParameter("@AccountID", accountID));
+            if (table.Rows.Count == 0)
+            {
+                return null;
+            }
+            DataRow row = table.Rows[0];
+            return new ModelAccountInfo()
+            {
+                AccountID = row.Get<int>("AccountID"),
+                DQDM = row.Get<string>("DQDM"),
+                DWDM = row.Get<string>("DWDM"),
+                DWMC = row.Get<string>("DWMC"),
+                Type = row.Get<int>("Type")
+            };
+        }
     }
 
     /// <summary>

@@ -1,8 +1,0 @@
-using System.Windows.Controls;
-
-namespace Beldevo.Year_2021_Rep.CustomControl
-{
-    public class LoadingWait : UserControl
-    {
-    }
-}
