@@ -220,7 +220,7 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Data
         /// </summary>
         private static string Under(string column, string dqdm)
         {
-            return string.IsNullOrEmpty((string)Code(dqdm).Value) ? "1 = 1" : column + " LIKE CONCAT(@dqdm, '%')";
+            return string.IsNullOrEmpty(dqdm) || dqdm == "00" ? "1 = 1" : column + " LIKE CONCAT(@dqdm, '%')";
         }
 
         /// <summary>
