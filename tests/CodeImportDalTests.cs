@@ -99,7 +99,7 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
 
             dal.DeleteRegionHasAny(Db, "schoolinfo", "regioninfo");
 
-            Assert.Equal(new[] { "11", "11010199A" }, Rows("SELECT DQDM FROM imp_acc.regioninfo ORDER BY DQDM"));
+            Assert.Equal(new[] { "11", "110000000", "110101000", "11010199A" }, Rows("SELECT DQDM FROM imp_acc.regioninfo ORDER BY DQDM"));
         }
 
         /// <summary>

@@ -19,16 +19,16 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
     public class CreateAccountDatabaseTests
     {
         /// <summary>
-        /// Code database with regions 11 > 1101 > 110101 and 12, and schools S1, S2 in 110101 and
-        /// S3 in 12.
+        /// Code database with zero-padded regions 110000000 > 110100000 > 110101000 and 120000000,
+        /// and schools S1, S2 in 110101001 and S3 in 120101001.
         /// </summary>
         private static void ResetWithCodes()
         {
             TestDb.Reset("acc");
             string code = SqlHelper.DBCodeName;
             DataBaseHelper.ExecuteNonQuery(string.Format(
-                "INSERT INTO {0} (DQDM, DQMC, Ver, levelNum) VALUES ('11', 'A', 1, 1), ('1101', 'B', 1, 2), ('110101', 'C', 1, 3), ('12', 'D', 1, 1);" +
-                "INSERT INTO {1} (XXDM, XXMC, DQDM) VALUES ('S1', 'a', '110101'), ('S2', 'b', '110101'), ('S3', 'c', '12');",
+                "INSERT INTO {0} (DQDM, DQMC, Ver, levelNum) VALUES ('110000000', 'A', 1, 1), ('110100000', 'B', 1, 2), ('110101000', 'C', 1, 3), ('120000000', 'D', 1, 1);" +
+                "INSERT INTO {1} (XXDM, XXMC, DQDM) VALUES ('S1', 'a', '110101001'), ('S2', 'b', '110101001'), ('S3', 'c', '120101001');",
                 DataBaseHelper.Table(code, "regioninfo"), DataBaseHelper.Table(code, "schoolinfo")));
         }
 
@@ -56,13 +56,13 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
         public void RegionAccountGetsBothTemplatesAndEverySchoolOfItsRegion()
         {
             ResetWithCodes();
-            Begin(1, "acc_region", "11", "11");
+            Begin(1, "acc_region", "110000", "110000");
 
             Assert.True(TableExists("acc_region", "jtablehz"));
-            Assert.Equal(new[] { "11", "1101", "110101" }, Codes("acc_region", "regioninfo", "DQDM"));
+            Assert.Equal(new[] { "110000000", "110100000", "110101000" }, Codes("acc_region", "regioninfo", "DQDM"));
             Assert.Equal(new[] { "S1", "S2" }, Codes("acc_region", "schoolinfo", "XXDM"));
             var dal = DALResolver.Instance.Resolve<IDALCode>();
-            Assert.Equal("11", dal.GetAppVar("rootdwdm", "acc_region").Value);
+            Assert.Equal("110000", dal.GetAppVar("rootdwdm", "acc_region").Value);
             Assert.Equal("1", dal.GetAppVar("accounttype", "acc_region").Value);
             Assert.Null(dal.GetAppVar("dbVer", "acc_region"));
         }

@@ -7,7 +7,8 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Code
     /// <summary>
     /// The appvar settings of a database, and the tables the code import compares and marks.
     /// A database name "" is the database in use (SqlHelper.DBDataName). A region code dqdm
-    /// filters by prefix ("under dqdm"); "" and "00" mean all regions.
+    /// filters by its prefix, the code less its trailing zero groups ("under dqdm", DALRegion.Prefix);
+    /// "" and "00" mean all regions.
     /// The marks on the report data (table jtabledata of the target database): DataState 0 is
     /// untouched, 1 changed (the school's codes were rewritten; the data is kept, to be checked),
     /// 2 deleted (its school or region was deleted or made invalid); VaildTip says why.
@@ -37,7 +38,7 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Code
 
         /// <summary>
         /// Deletes the regions under which no school lies: a region stays when some school's DQDM
-        /// starts with its code. The virtual 99A/99B/99C regions are treated alike, so only those
+        /// starts with its prefix. The virtual 99A/99B/99C regions are treated alike, so only those
         /// that schools are registered in stay.
         /// </summary>
         void DeleteRegionHasAny(string databaseName, string schoolTable, string regionTable);

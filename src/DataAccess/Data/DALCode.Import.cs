@@ -58,18 +58,19 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Data
 
         /// <summary>
         /// A region, the virtual 99A/99B/99C ones included, is kept when some school's DQDM
-        /// starts with its code. The set of such prefixes is built once, for the code lengths the
-        /// region table holds, so the delete does not compare every region with every school.
+        /// starts with its prefix (DALRegion.Prefix). The set of school prefixes is built once, for
+        /// the prefix lengths the region table holds, so the delete does not compare every region
+        /// with every school.
         /// </summary>
         public void DeleteRegionHasAny(string databaseName, string schoolTable, string regionTable)
         {
             string regions = DataBaseHelper.Table(databaseName, regionTable);
             DataBaseHelper.ExecuteNonQuery(string.Format(
-                "DELETE FROM {0} WHERE DQDM NOT IN (SELECT p FROM (" +
+                "DELETE FROM {0} WHERE {2} NOT IN (SELECT p FROM (" +
                 "SELECT DISTINCT LEFT(s.DQDM, n.len) AS p FROM {1} s " +
-                "JOIN (SELECT DISTINCT CHAR_LENGTH(DQDM) AS len FROM {0}) n ON CHAR_LENGTH(s.DQDM) >= n.len " +
+                "JOIN (SELECT DISTINCT CHAR_LENGTH({2}) AS len FROM {0}) n ON CHAR_LENGTH(s.DQDM) >= n.len " +
                 "WHERE s.DQDM IS NOT NULL) x)",
-                regions, DataBaseHelper.Table(databaseName, schoolTable)));
+                regions, DataBaseHelper.Table(databaseName, schoolTable), DALRegion.Prefix("DQDM")));
         }
 
         public void CreateRegionOriginalNotHave(string compareTable, string originalTable, string importTable, string databaseName)
@@ -216,11 +217,12 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Data
         }
 
         /// <summary>
-        /// The condition that column lies under the region @dqdm; none for all regions.
+        /// The condition that column lies under the region @dqdm (starts with its prefix); none for
+        /// all regions.
         /// </summary>
         private static string Under(string column, string dqdm)
         {
-            return string.IsNullOrEmpty(dqdm) || dqdm == "00" ? "1 = 1" : column + " LIKE CONCAT(@dqdm, '%')";
+            return string.IsNullOrEmpty(dqdm) || dqdm == "00" ? "1 = 1" : column + " LIKE CONCAT(" + DALRegion.Prefix("@dqdm") + ", '%')";
         }
 
         /// <summary>

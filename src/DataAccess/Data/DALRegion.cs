@@ -54,11 +54,22 @@ namespace Beldevo.Year_2021_Rep.DataAccess.Data
         }
 
         /// <summary>
-        /// The condition on column for the parameter @code: equal, or like: starts with it.
+        /// The condition on column for the parameter @code: equal, or like: lies under the region
+        /// @code, that is starts with its prefix.
         /// </summary>
         internal static string Match(string column, bool like)
         {
-            return like ? column + " LIKE CONCAT(@code, '%')" : column + " = @code";
+            return like ? column + " LIKE CONCAT(" + Prefix("@code") + ", '%')" : column + " = @code";
+        }
+
+        /// <summary>
+        /// The SQL for the prefix that the codes under a zero-padded region code share: a
+        /// nine-digit code ending in 000 loses those digits, then each trailing 00 pair goes while
+        /// more than two digits are left. 110000000 and 110000 give 11, 110101000 gives 110101.
+        /// </summary>
+        internal static string Prefix(string code)
+        {
+            return string.Format("REGEXP_REPLACE(IF(CHAR_LENGTH({0}) = 9 AND {0} LIKE '%000', LEFT({0}, 6), {0}), '(?<=.)(00)+$', '')", code);
         }
 
         /// <summary>
