@@ -30,6 +30,11 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr2
         private int succeeded;
         private int total;
 
+        /// <summary>
+        /// The host's database in use (SqlHelper.DBDataName), put back when the run ends.
+        /// </summary>
+        private string hostDataName;
+
         private int accountType;
         private string dqdm;
         private string dwdm;
@@ -198,6 +203,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr2
             }
             total = pending.Count;
             succeeded = 0;
+            hostDataName = Configuration.SqlHelper.DBDataName;
             viewModel.LoadingVisible = true;
             ImportNext();
         }
@@ -220,6 +226,9 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr2
             }
             var next = pending.Dequeue();
             viewModel.LoadingTip = string.Format("导入账套：{0}", next.Key.DWMC);
+            // The package check, the report-data sync and the dialog's reload act on the database
+            // in use: while it is imported, that is the target.
+            Configuration.SqlHelper.DBDataName = next.Value;
             processer = new CodeImportProcesser();
             processer.ProgressChanged += processer_ProgressChanged;
             processer.RunWorkerCompleted += processer_RunWorkerCompleted;
@@ -228,6 +237,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr2
 
         void processer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Configuration.SqlHelper.DBDataName = hostDataName;
             var processer = sender as CodeImportProcesser;
             processer.ProgressChanged -= processer_ProgressChanged;
             processer.RunWorkerCompleted -= processer_RunWorkerCompleted;
