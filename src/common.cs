@@ -121,8 +121,17 @@ namespace Beldevo.Year_2021_Rep.Module
                     var resp = Encoding.GetEncoding("UTF-8").GetString(responseArray);
                     if (resp.Contains("401"))
                     {
+                        // The part is sent again with a new token; refused again, the upload stops
+                        // and the record keeps this part's index for the next try.
                         Common.gettokens();
-                        tmpResp = "no";
+                        wc.Headers.Set("token", Unity.Gloab.Token);
+                        resp = Encoding.GetEncoding("UTF-8").GetString(wc.UploadFile(Unity.Gloab.interfaceurl + "user/dataUpload?", "POST", createpath));
+                        if (resp.Contains("401"))
+                        {
+                            tmpResp = "no";
+                            delete(createpath);
+                            break;
+                        }
                     }
 
                     System.Threading.Thread.Sleep(1000);
@@ -145,6 +154,7 @@ namespace Beldevo.Year_2021_Rep.Module
 
             br.Close();
             fs.Close();
+            wc.Dispose();
             return tmpResp;
         }
 
@@ -170,7 +180,11 @@ namespace Beldevo.Year_2021_Rep.Module
             fstream.SetLength(0);
             fstream.Close();
         }
-        public static string PostSend(string url, string param)
+        /// <summary>
+        /// A reply with code 401 gets a new token and the call is made once more (retry false: not
+        /// again).
+        /// </summary>
+        public static string PostSend(string url, string param, bool retry = true)
         {
             Encoding encoding = Encoding.GetEncoding("UTF-8");
             byte[] data = Encoding.ASCII.GetBytes(param);
@@ -203,12 +217,12 @@ namespace Beldevo.Year_2021_Rep.Module
                         }
                         else
                         {
-                            if (gr.code == 401)
+                            if (gr.code == 401 && retry)
                             {
                                 try
                                 {
                                     Common.gettokens();
-                                    res = Common.PostSend(url, param);
+                                    res = Common.PostSend(url, param, false);
                                 }
                                 catch (Exception es)
                                 {
@@ -242,9 +256,9 @@ namespace Beldevo.Year_2021_Rep.Module
                 myResponseStream.Close();
                 return retString;
             }
-            catch
+            catch (Exception e)
             {
-                return "";
+                return "无法连接到服务器" + "\r\n" + "错误信息：" + e.Message;
             }
         }
         public static string Download(string StrFileName, string StrUrl)
@@ -270,7 +284,7 @@ namespace Beldevo.Year_2021_Rep.Module
                 //request获得下载文件的流
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(StrUrl);
 
-                if (F > 0) request.AddRange((int)F);
+                if (F > 0) request.AddRange(F);
                 Stream st = request.GetResponse().GetResponseStream();
                 byte[] btArray = new byte[512];
                 int contentSize = 0;//
@@ -297,9 +311,9 @@ namespace Beldevo.Year_2021_Rep.Module
                     delete(tempfiledown);
                     zt = "ok";
                 }
-                catch (Exception e1)
+                catch (Exception)
                 {
-                    if (e1.ToString().IndexOf("存在") > 0)
+                    if (System.IO.File.Exists(StrFileName))
                     {
                         var ss = System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, "此目录下已存在相同的文件，是否覆盖？", "提示", MessageBoxButton.OKCancel);
                         if (ss == MessageBoxResult.OK)
@@ -366,7 +380,7 @@ namespace Beldevo.Year_2021_Rep.Module
             {
                 string json = Common.Sendmm("{\"unitNumber\":\"" + Configuration.UserContext.Instance.Account.DWDM + "\",\"timestamp\":\""
                                                                    + Guid.NewGuid() + "\"}");
-                string tokenres = Common.PostSend(Unity.Gloab.interfaceurl + "login", json);
+                string tokenres = Common.PostSend(Unity.Gloab.interfaceurl + "login", json, false);
                 Common.getreturn gr = Newtonsoft.Json.JsonConvert.DeserializeObject<Common.getreturn>(tokenres);
                 Unity.Gloab.Token = gr.data[0].token;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -38,12 +39,18 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             StartServer();
         }
 
-        private void StartServer()
+        private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        private void StartServer()
+        {
+            int port = FreePort();
             server = new StandInServer(port, Path.Combine(folder, "packages"), Path.Combine(folder, "uploads"));
             server.Start();
             Gloab.interfaceurl = "http://127.0.0.1:" + port + "/";
@@ -82,6 +89,17 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
 
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Joined(file)));
             Assert.Equal("", File.ReadAllText(record));
+        }
+
+        [Fact]
+        public void ResumeFile_PartRefusedWithAStaleToken_IsSentAgainWithANewOne()
+        {
+            string file = NewFile();
+            Gloab.Token = "stale";
+
+            Assert.Equal("ok", Common.ResumeFile(Gloab.interfaceurl, file, 0, PartSize, Path.Combine(folder, "urljl")));
+
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Joined(file)));
         }
 
         [Fact]
@@ -124,6 +142,45 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             Assert.True(JsonConvert.DeserializeObject<Common.getreturn2>(res).success);
             Assert.NotEqual("stale", Gloab.Token);
             Assert.False(string.IsNullOrEmpty(Gloab.Token));
+        }
+
+        [Fact]
+        public void PostSend_ServerRefusingEveryToken_AsksForOneNewTokenAndGivesUp()
+        {
+            var paths = new List<string>();
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            var refusing = new HttpListener();
+            refusing.Prefixes.Add(url);
+            refusing.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = refusing.GetContext();
+                        paths.Add(context.Request.Url.AbsolutePath);
+                        byte[] reply = Encoding.UTF8.GetBytes("{\"success\":false,\"msg\":\"token无效\",\"code\":401,\"data\":[]}");
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            Gloab.interfaceurl = url;
+            try
+            {
+                string res = Common.PostSend(url + "user/userAuth?", "{}");
+
+                Assert.Equal(401, JsonConvert.DeserializeObject<Common.getreturn>(res).code);
+                Assert.Equal(new[] { "/user/userAuth", "/login", "/user/userAuth" }, paths);
+            }
+            finally
+            {
+                refusing.Close();
+            }
         }
 
         [Fact]
