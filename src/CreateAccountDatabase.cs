@@ -128,7 +128,7 @@ namespace Beldevo.Year_2021_Rep.Module
 
             foreach (var p in path)
             {
-                using (FileStream fileStream = new FileStream(p, FileMode.Open))
+                using (FileStream fileStream = new FileStream(p, FileMode.Open, FileAccess.Read))
                 using (ZipInputStream zipInputStream = new ZipInputStream(fileStream))
                 {
                     zipInputStream.Password = "<zip-password>";
@@ -217,11 +217,9 @@ namespace Beldevo.Year_2021_Rep.Module
                     string[] command = null;
                     while ((command = pools.Pop()) != null)
                     {
-                        System.Threading.Interlocked.Increment(ref createSqlIndex);
                         // Progress counts from 3 here because step 1 is creating the database
                         // itself.
-                        step = createSqlIndex + 2;
-                        ReportProgress(step, string.Format("创建数据表[{0}]", command[0]));
+                        ReportProgress(System.Threading.Interlocked.Increment(ref createSqlIndex) + 2, string.Format("创建数据表[{0}]", command[0]));
 
                         // A failing table script is logged with its SQL and skipped, so the
                         // remaining tables are still created.
@@ -240,6 +238,7 @@ namespace Beldevo.Year_2021_Rep.Module
             // The copy steps below read the new tables, so every creation task has to finish
             // first.
             Task.WaitAll(taskArray);
+            step = createSqlIndex + 2;
 
             // The connection is switched back only if a main database name was recorded; otherwise
             // it stays on the new database.

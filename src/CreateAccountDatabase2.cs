@@ -105,6 +105,7 @@ namespace Beldevo.Year_2021_Rep.Module
             // Both child workers are asynchronous; this event blocks DoWork until each one
             // completes so that the steps run strictly in order.
             var creatorEventHandler = new AutoResetEvent(false);
+            Exception childError = null;
             CreateAccountDatabase accountCreator = new CreateAccountDatabase();
             accountCreator.ProgressChanged += delegate(object s, ProgressChangedEventArgs ev)
             {
@@ -114,12 +115,15 @@ namespace Beldevo.Year_2021_Rep.Module
             };
             accountCreator.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs ev)
             {
+                childError = ev.Error;
                 creatorEventHandler.Set();
             };
             accountCreator.Begin(account.Type, accountdbs.DBName, account.DQDM, account.DWDM, accountdbs.Year, option, false);
             // The code import below needs the year database to exist, so it must not start before
-            // the creator signals completion.
+            // the creator signals completion, nor after it failed.
             creatorEventHandler.WaitOne();
+            if (childError != null)
+                throw new Exception("创建账套年份库失败", childError);
             Step++;
 
             ReportProgress(Step, "导入代码包代码");
@@ -131,14 +135,20 @@ namespace Beldevo.Year_2021_Rep.Module
             {
                 ReportProgress(Step, ev.UserState);
             };
+            bool imported = false;
             processer.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs ev)
             {
+                // The import sets its result only once the package is in.
+                childError = ev.Error;
+                imported = ev.Error == null && ev.Result != null;
                 creatorEventHandler.Set();
             };
             processer.Begin(accountdbs.DBName, account.Type, account.DQDM, account.DWDM, account.DWMC, packageVersion, codePackagePath, year);
             // Keeps DoWork alive until the import finishes, so this worker's own completion also
-            // means the import has ended.
+            // means the import has ended, and ends in an error when it did not import the package.
             creatorEventHandler.WaitOne();
+            if (!imported)
+                throw new Exception("导入代码包代码失败", childError);
         }
 
         void accountCreator_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -104,7 +104,7 @@ namespace Beldevo.Year_2021_Rep.Module
             }
 
             ObjectSyncPool<string[]> pools = new ObjectSyncPool<string[]>();
-            using (FileStream fileStream = new FileStream(path, FileMode.Open))
+            using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             using (ZipInputStream zipInputStream = new ZipInputStream(fileStream))
             {
                 zipInputStream.Password = "<zip-password>";
@@ -175,10 +175,9 @@ namespace Beldevo.Year_2021_Rep.Module
                     string[] command = null;
                     while ((command = pools.Pop()) != null)
                     {
-                        Interlocked.Increment(ref createSqlIndex);
                         // Progress counts from 2 because step 1 is creating the database. Unlike
                         // the account builder, a script error here is not caught inside the task.
-                        ReportProgress(createSqlIndex + 1, string.Format("创建数据表[{0}]", command[0]));
+                        ReportProgress(Interlocked.Increment(ref createSqlIndex) + 1, string.Format("创建数据表[{0}]", command[0]));
 
                         DataBaseHelper.ExecuteNonQuery(command[1]);
                     }

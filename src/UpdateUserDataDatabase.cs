@@ -58,7 +58,7 @@ namespace Beldevo.Year_2021_Rep.Module
             }
             var pools = new ObjectSyncPool<string[]>();
 
-            using (var fileStream = new FileStream(path, FileMode.Open))
+            using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 using (var zipInputStream = new ZipInputStream(fileStream))
                 {
@@ -107,7 +107,8 @@ namespace Beldevo.Year_2021_Rep.Module
         
             TotalStep = pools.Count();
             IAccountdbsDAL accountdbsDAL = DALResolver.Instance.Resolve<IAccountdbsDAL>();
-            ObservableCollection<ModelAccountInfodbs> dbs = accountdbsDAL.Select(year.Value, 1);
+            // A package of no year updates the year databases in use of the current year.
+            ObservableCollection<ModelAccountInfodbs> dbs = accountdbsDAL.Select(year ?? Configuration.UserContext.Instance.CurrentYear, 1);
             if (dbs != null && dbs.Count > 0)
             {
                 ReportProgress(1, "更新用户数据库");
@@ -120,8 +121,7 @@ namespace Beldevo.Year_2021_Rep.Module
                         string[] sqlPart = null;
                         while ((sqlPart = pools.Pop()) != null)
                         {
-                            Interlocked.Increment(ref createSqlIndex);
-                            ReportProgress(createSqlIndex + 1, string.Format("执行脚本[{0}]", sqlPart[0]));
+                            ReportProgress(Interlocked.Increment(ref createSqlIndex) + 1, string.Format("执行脚本[{0}]", sqlPart[0]));
                             
                             foreach (ModelAccountInfodbs account in dbs)
                             {

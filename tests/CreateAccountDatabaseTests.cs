@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -49,7 +50,10 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
         {
             TestDb.Drop(db);
             var creator = new CreateAccountDatabase();
-            TestDb.Run(creator, () => creator.Begin(type, db, dqdm, dwdm, TestDb.Year, DataBaseOptions.MySql));
+            using (TestDb.HoldTemplate("t0.zip"))
+            {
+                TestDb.Run(creator, () => creator.Begin(type, db, dqdm, dwdm, TestDb.Year, DataBaseOptions.MySql));
+            }
         }
 
         [Fact]
@@ -86,12 +90,16 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             Assert.Equal("dwdm 不能为空", error.Message);
         }
 
-        private static ModelAccountInfodbs CreateAccount(string dqdm, string dwdm, int type)
+        /// <summary>
+        /// The package "none.zip" does not exist, so the worker reaches the import and fails there
+        /// (failedStep), or fails before it.
+        /// </summary>
+        private static ModelAccountInfodbs CreateAccount(string dqdm, string dwdm, int type, string failedStep = "导入代码包代码失败")
         {
             var account = new ModelAccountInfo() { DQDM = dqdm, DWDM = dwdm, DWMC = "单位", Type = type };
             var creator = new CreateAccountDatabase2();
-            var messages = TestDb.Run(creator, () => creator.Begin(account, TestDb.Year, DataBaseOptions.MySql, "none.zip", 1));
-            Assert.Contains("导入代码包代码", messages);
+            var error = Assert.Throws<Exception>(() => TestDb.Run(creator, () => creator.Begin(account, TestDb.Year, DataBaseOptions.MySql, "none.zip", 1)));
+            Assert.Equal(failedStep, error.InnerException.Message);
             return creator.CreatedModelAccountInfodbs;
         }
 
@@ -111,6 +119,43 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             Assert.False(TableExists(second.DBName, "jtablehz"));
             // copyFromCode is false: the codes come from the package, not the code database.
             Assert.Empty(Codes(second.DBName, "schoolinfo", "XXDM"));
+
+            // A database left under the next account's name: its year database can't be made.
+            DataBaseHelper.ExecuteNonQuery("CREATE DATABASE " + DataBaseHelper.Quote(CreateAccountDatabase.GetUserDatabaseName(second.AccountID + 1, "12", TestDb.Year)));
+            CreateAccount("12", "12", 1, "创建账套年份库失败");
+        }
+
+        /// <summary>
+        /// Writes an update package DB\MySql\[year\]upd_test.zip setting dbVer to value, runs it while another
+        /// reader holds it, and returns the dbVer of the year database.
+        /// </summary>
+        private static string Update(int? year, string value, ModelAccountInfodbs dbs)
+        {
+            string package = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DB", "MySql", year.HasValue ? year.ToString() : "", "upd_test.zip");
+            using (var zip = new ZipOutputStream(File.Create(package)) { Password = "<zip-package-password>" })
+            {
+                zip.PutNextEntry(new ZipEntry("obj_appvar.sql"));
+                byte[] script = Encoding.Unicode.GetBytes("\uFEFFREPLACE INTO appvar (KeyName, Value) VALUES ('dbVer', '" + value + "');\r\nGO\r\n");
+                zip.Write(script, 0, script.Length);
+            }
+            try
+            {
+                var updater = new UpdateUserDataDatabase();
+                updater.Init(year, "upd_test.zip", DataBaseOptions.MySql);
+                List<string> messages;
+                using (File.Open(package, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    messages = TestDb.Run(updater, updater.Execute);
+                }
+
+                Assert.True(updater.Success);
+                Assert.Contains("执行脚本[appvar]", messages);
+                return DALResolver.Instance.Resolve<IDALCode>().GetAppVar("dbVer", dbs.DBName).Value;
+            }
+            finally
+            {
+                File.Delete(package);
+            }
         }
 
         [Fact]
@@ -118,28 +163,11 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
         {
             ResetWithCodes();
             var dbs = CreateAccount("11", "11", 1);
-            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DB", "MySql", TestDb.Year.ToString());
-            string package = Path.Combine(dir, "upd_test.zip");
-            using (var zip = new ZipOutputStream(File.Create(package)) { Password = "<zip-package-password>" })
-            {
-                zip.PutNextEntry(new ZipEntry("obj_appvar.sql"));
-                byte[] script = Encoding.Unicode.GetBytes("\uFEFFINSERT INTO appvar (KeyName, Value) VALUES ('dbVer', 'upd_test');\r\nGO\r\n");
-                zip.Write(script, 0, script.Length);
-            }
-            try
-            {
-                var updater = new UpdateUserDataDatabase();
-                updater.Init(TestDb.Year, "upd_test.zip", DataBaseOptions.MySql);
-                var messages = TestDb.Run(updater, updater.Execute);
 
-                Assert.True(updater.Success);
-                Assert.Contains("执行脚本[appvar]", messages);
-                Assert.Equal("upd_test", DALResolver.Instance.Resolve<IDALCode>().GetAppVar("dbVer", dbs.DBName).Value);
-            }
-            finally
-            {
-                File.Delete(package);
-            }
+            Assert.Equal("upd_year", Update(TestDb.Year, "upd_year", dbs));
+            // A package of no year: the year databases of the current year.
+            UserContext.Instance.CurrentYear = TestDb.Year;
+            Assert.Equal("upd_all", Update(null, "upd_all", dbs));
         }
 
         [Fact]

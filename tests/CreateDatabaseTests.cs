@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Beldevo.Year_2021_Rep.Configuration;
 using Beldevo.Year_2021_Rep.DataAccess;
 using Beldevo.Year_2021_Rep.DataAccess.SqlHelper;
@@ -20,7 +21,11 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             TestDb.Drop(SqlHelper.DBMainName);
             Assert.False(creator.Exist());
 
-            var messages = TestDb.Run(creator, creator.Execute);
+            List<string> messages;
+            using (TestDb.HoldTemplate("main.zip"))
+            {
+                messages = TestDb.Run(creator, creator.Execute);
+            }
 
             Assert.True(creator.Exist());
             Assert.Equal(2, creator.TotalStep);

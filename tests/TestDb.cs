@@ -41,6 +41,16 @@ namespace Beldevo.Year_2021_Rep.Module.Tests
             Create(SqlHelper.DBCodeName, "code.zip");
         }
 
+        /// <summary>
+        /// The template DB\MySql\&lt;Year&gt;\name opened as another reader holds it: the workers, which
+        /// only read it, still can.
+        /// </summary>
+        public static System.IO.FileStream HoldTemplate(string name)
+        {
+            return System.IO.File.Open(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DB", "MySql", Year.ToString(), name),
+                System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+        }
+
         public static void Drop(string name)
         {
             DataBaseHelper.ExecuteNonQuery("DROP DATABASE IF EXISTS " + DataBaseHelper.Quote(name));
