@@ -161,22 +161,33 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 //线程
                 System.Threading.Thread thread = new System.Threading.Thread(delegate ()
                 {
-                    List<DataTable> dtList = new List<DataTable>() { deleteTable, compareDifferentTable, newDifferentTable };
-                    ////导出时替换为中文
-                    for (int i = 0; i < dtList.Count; i++)
+                    try
                     {
-                        for (int j = 0; j < dtList[i].Columns.Count; j++)
+                        List<DataTable> dtList = new List<DataTable>() { deleteTable.Copy(), compareDifferentTable.Copy(), newDifferentTable.Copy() };
+                        ////导出时替换为中文
+                        for (int i = 0; i < dtList.Count; i++)
                         {
-                            // Column names are renamed in place on the shared tables, which are
-                            // also bound to the grids; Load is run again afterwards so the grids
-                            // get fresh tables with the raw names.
-                            dtList[i].Columns[j].ColumnName = FiledToString(dtList[i].Columns[j].ColumnName);
+                            for (int j = 0; j < dtList[i].Columns.Count; j++)
+                            {
+                                // Column names are renamed on copies, so the tables bound to the
+                                // grids are not touched off the UI thread.
+                                dtList[i].Columns[j].ColumnName = FiledToString(dtList[i].Columns[j].ColumnName);
+                            }
                         }
+                        //获取相应的数据集与sheets名称
+                        string[] sheetsName = new string[] { "删除学校", "更新学校", "新增学校" };
+                        // Sheet names match the list order: deleted, changed, new.
+                        GemBoxExcelHelper.ExportToExcel(dialog.FileName, dtList, sheetsName, null);
                     }
-                    //获取相应的数据集与sheets名称
-                    string[] sheetsName = new string[] { "删除学校", "更新学校", "新增学校" };
-                    // Sheet names match the list order: deleted, changed, new.
-                    GemBoxExcelHelper.ExportToExcel(dialog.FileName, dtList, sheetsName, null);
+                    catch (Exception ex)
+                    {
+                        Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Action)(() =>
+                        {
+                            loading.Visibility = System.Windows.Visibility.Hidden;
+                            MessageBox.Show("excel导出失败：" + ex.Message, "提示");
+                        }));
+                        return;
+                    }
 
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Action)(() =>
                     {

@@ -120,6 +120,8 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
             RegionClassDQDMCache.Clear();
             JTableDQDMCache.Clear();
             isCurrentData = true;
+            time = string.Empty;
+            CodeInfo = null;
 
             this.targetDatabase = targetDatabase;
             this.accountType = accountType;
@@ -455,10 +457,6 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                 }
                             }
 
-                            // The package is backed up before the user confirms the changes, so
-                            // the backup is replaced even if the import is later declined.
-                            CopyCodePackage(zipPackagePath);
-
                             // Virtual regions and pruning are applied to the import tables, so
                             // that the comparison below sees the same shape the live tables will
                             // have.
@@ -664,6 +662,8 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                 dalController.RenameDatatable(targetDatabase, importSchoolClassDatatableName, schoolClassInfo);
                             }
 
+                            // The package is backed up once its codes have replaced the live ones.
+                            CopyCodePackage(zipPackagePath);
                             e.Result = 1;
 
                             //更新 appvar.rootdwdm 的值
@@ -724,7 +724,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 string tempPath = Path.GetTempPath();
 
                 using (CodeImportHelper codeImportHelper = new CodeImportHelper(databaseName, year))
-                using (var fs = new FileStream(zipPackagePath, FileMode.Open))
+                using (var fs = new FileStream(zipPackagePath, FileMode.Open, FileAccess.Read))
                 using (ZipInputStream s = new ZipInputStream(fs))
                 {
                     // Every package is opened with the same fixed password; nested packages are
@@ -1008,7 +1008,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
                 using (CodeImportHelper codeImportHelper = new CodeImportHelper(databaseName, year))
                 {
-                    using (var fs = new FileStream(zipPackagePath, FileMode.Open))
+                    using (var fs = new FileStream(zipPackagePath, FileMode.Open, FileAccess.Read))
                     using (ZipInputStream s = new ZipInputStream(fs))
                     {
                         s.Password = password;
@@ -1226,8 +1226,9 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                                 {
                                                     schoolCount += CacheSchools.Count;
                                                     ShowProcessMsg("已导入{0}个学校代码", schoolCount);
+                                                    // The school cache stays: it keeps a code that an
+                                                    // earlier batch wrote from being counted again.
                                                     CacheSchools.Clear();
-                                                    SchoolDQDMCache.Clear();
                                                 }
                                                 else
                                                 {
@@ -1342,7 +1343,6 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                 ShowProcessMsg("共导入{0}个学校代码", schoolCount);
 
                                 CacheSchools.Clear();
-                                SchoolDQDMCache.Clear();
                             }
                             else
                             {

@@ -253,7 +253,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 {
                     return;
                 }
-                string reopen = "{\"version\":\"" + viewModel.CodeVersion + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":\"" + Gloab.Login + "\"}";
+                string reopen = "{\"version\":\"" + viewModel.CodeVersion + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
                 string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
                 Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
                 // A false success flag is treated as the package already being current.
@@ -298,7 +298,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 
                 if (Common.Download(arg3+"//" +filename, Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
                 {
-                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":\"" + Gloab.Login + "\"}";
+                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
                     string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
                     Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
                     // The version is asked for again after download; a false flag means the
@@ -323,7 +323,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 
                 if (Common.Download(arg3+"//" + filename,  Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
                 {
-                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":\"" + Gloab.Login + "\"}";
+                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
                     string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
                     Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
                     if (!getop.success)
@@ -465,8 +465,6 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
                     viewModel.LoadingVisible = true;
                 }
-            // Runs on every call, including the paths above that return early without importing.
-            updateAppVar();
         }
         void processer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -477,8 +475,10 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
             {
                 MessageBox.Show(Application.Current.MainWindow, "代码导入取消", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
-            else if (e.Result != null && Convert.ToInt32(e.Result) == 1)
+            else if (e.Error == null && e.Result != null && Convert.ToInt32(e.Result) == 1)
             {
+                // Submission is enabled once a package is in.
+                updateAppVar();
                 viewModel.CodeDQDM = processer.dqdm;
                 viewModel.CodeVersion = processer.packageVersion.ToString();
                 MessageBox.Show(Application.Current.MainWindow, "代码导入成功", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);

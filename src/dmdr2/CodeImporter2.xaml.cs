@@ -249,7 +249,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr2
                 MessageBox.Show(Application.Current.MainWindow, "代码导入取消", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            if (e.Result != null && Convert.ToInt32(e.Result) == 1)
+            if (e.Error == null && e.Result != null && Convert.ToInt32(e.Result) == 1)
             {
                 succeeded++;
             }
