@@ -36,9 +36,7 @@ namespace Beldevo.Year_2021_Rep.Module
         public static string GetMd5(string str)
         {
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            string t2 = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(str)));
-            t2 = t2.Replace("-", "");
-            return t2;
+            return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(str))).Replace("-", "");
         }
 
         public static string ResumeFile(string hostUrl, string filePath, long startPoint, int byteCount,string urljl)
@@ -50,10 +48,10 @@ namespace Beldevo.Year_2021_Rep.Module
             try
             {
                 mdurl = System.IO.File.ReadAllText(urljl, Encoding.Default);
-                oldmd = mdurl.Split(',')[1].ToString();
+                oldmd = mdurl.Split(',')[1];
                 if (oldmd == tmpMd5)
                 {
-                    tmpIndex = Convert.ToInt32(mdurl.Split(',')[0]); startPoint = byteCount * Convert.ToInt32(tmpIndex);
+                    tmpIndex = Convert.ToInt32(mdurl.Split(',')[0]); startPoint = byteCount * tmpIndex;
                 }
             }
             catch (Exception) { startPoint = 0; }
@@ -102,16 +100,14 @@ namespace Beldevo.Year_2021_Rep.Module
                     wc.Headers.Set("token", Unity.Gloab.Token);
                     string sname = System.IO.Path.GetFileNameWithoutExtension(filePath);
                     string sx = System.IO.Path.GetExtension(filePath);
-                    decimal d1 = (decimal)tempLength / (decimal)byteCount;
+                    decimal d1 = (decimal)tempLength / byteCount;
                     double zs = Math.Ceiling(Convert.ToDouble(d1));
-                    int ps = tempByteCount;
-                    int pdx = byteCount;
                     wc.Headers.Set("fileName", HttpUtility.UrlEncode(sname));
                     wc.Headers.Set("suffix", sx);
                     wc.Headers.Set("total", zs.ToString());
                     wc.Headers.Set("index", tmpIndex.ToString());
-                    wc.Headers.Set("partsize", ps.ToString());
-                    wc.Headers.Set("shardsize", pdx.ToString());
+                    wc.Headers.Set("partsize", tempByteCount.ToString());
+                    wc.Headers.Set("shardsize", byteCount.ToString());
                     wc.Headers.Set("md5", tmpMd5);
                     wc.Headers.Set("codeVersion",    Configuration.UserContext.Instance.AccountRegionInfo.Ver.ToString());
                     wc.Headers.Set("dataVersion", HttpUtility.UrlEncode(sname));
@@ -139,7 +135,7 @@ namespace Beldevo.Year_2021_Rep.Module
                     tmpIndex += 1;
                     Cler(urljl);
                     System.IO.File.AppendAllText(urljl, tmpIndex + "," + tmpMd5);
-                    if (ps != pdx || tmpIndex == zs)
+                    if (tempByteCount != byteCount || tmpIndex == zs)
                     {
                         Cler(urljl);
                     }
@@ -160,22 +156,20 @@ namespace Beldevo.Year_2021_Rep.Module
 
         public static void createFile(byte[] qrData, string url)
         {
-            string tempPath = url;
-            FileStream nfs = new FileStream(tempPath, FileMode.Create);
+            FileStream nfs = new FileStream(url, FileMode.Create);
             nfs.Write(qrData, 0, qrData.Length);
             nfs.Dispose();
         }
         public static void delete(string url)
         {
-            string tempPath = url;
-            if (System.IO.File.Exists(tempPath))
+            if (System.IO.File.Exists(url))
             {
-                System.IO.File.Delete(tempPath);
+                System.IO.File.Delete(url);
             }
         }
         public static void Cler(string url)
         {
-            FileStream fstream = System.IO.File.Open(@url, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream fstream = System.IO.File.Open(url, FileMode.OpenOrCreate, FileAccess.Write);
             fstream.Seek(0, SeekOrigin.Begin);
             fstream.SetLength(0);
             fstream.Close();
@@ -265,18 +259,18 @@ namespace Beldevo.Year_2021_Rep.Module
         {
             string tempfiledown = StrFileName + ".temp";
             string zt = "";
-            long F;
-            FileStream o;
+            long downloaded;
+            FileStream fileStream;
             if (System.IO.File.Exists(tempfiledown))
             {
-                o = System.IO.File.OpenWrite(tempfiledown);
-                F = o.Length;
-                o.Seek(F, SeekOrigin.Current);
+                fileStream = System.IO.File.OpenWrite(tempfiledown);
+                downloaded = fileStream.Length;
+                fileStream.Seek(downloaded, SeekOrigin.Current);
             }
             else
             {
-                o = new FileStream(tempfiledown, FileMode.Create);
-                F = 0;
+                fileStream = new FileStream(tempfiledown, FileMode.Create);
+                downloaded = 0;
             }
 
             try
@@ -284,7 +278,7 @@ namespace Beldevo.Year_2021_Rep.Module
                 //request获得下载文件的流
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(StrUrl);
 
-                if (F > 0) request.AddRange(F);
+                if (downloaded > 0) request.AddRange(downloaded);
                 Stream st = request.GetResponse().GetResponseStream();
                 byte[] btArray = new byte[512];
                 int contentSize = 0;//
@@ -293,7 +287,7 @@ namespace Beldevo.Year_2021_Rep.Module
                 // 读流，返回写入btArray的字符数。
                 while (contentSize > 0)
                 {
-                    o.Write(btArray, 0, contentSize);
+                    fileStream.Write(btArray, 0, contentSize);
                     // 将btArry中的字符流写入FileStream物件中
                     contentSize =
                     st.Read(btArray, 0, 512);
@@ -301,7 +295,7 @@ namespace Beldevo.Year_2021_Rep.Module
 
                 }
                 // 关闭两个流物件
-                o.Close();
+                fileStream.Close();
                 st.Close();
 
                 try
@@ -337,7 +331,7 @@ namespace Beldevo.Year_2021_Rep.Module
 
             catch (Exception e2)
             {
-                o.Close();
+                fileStream.Close();
                 zt = "下载过程中出现错误:" + e2.ToString();
             }
             return zt;
@@ -349,7 +343,7 @@ namespace Beldevo.Year_2021_Rep.Module
             {
                 Unity.desUtils dessend = Unity.desUtils.getInstance();
                 Unity.RandomUtils ran = Unity.RandomUtils.getInstance();
-                Unity.base16Encoder bb = new Unity.base16Encoder();
+                Unity.base16Encoder encoder = new Unity.base16Encoder();
                 MD5 md5 = new MD5CryptoServiceProvider();
                 byte[] md5Byte = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(json));
                 StringBuilder sb = new StringBuilder(); //根据加密后的数组建立字符串
@@ -364,11 +358,11 @@ namespace Beldevo.Year_2021_Rep.Module
                 byte[] sendjson = dessend.encrypt(System.Text.Encoding.UTF8.GetBytes(json),
                     System.Text.Encoding.UTF8.GetBytes(suiji));
 
-                string jsonend = bb.encodeBuffer(sendjson);
+                string jsonend = encoder.encodeBuffer(sendjson);
                 return "{\"data\":\"" + jsonend + "\",\"sign\":\"" + sign + "\"}";
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return "";
             }
@@ -384,7 +378,7 @@ namespace Beldevo.Year_2021_Rep.Module
                 Common.getreturn gr = Newtonsoft.Json.JsonConvert.DeserializeObject<Common.getreturn>(tokenres);
                 Unity.Gloab.Token = gr.data[0].token;
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
