@@ -15,6 +15,7 @@ using Beldevo.Year_2021_Rep.DataAccess.SqlHelper;
 using log4net;
 using System.Windows;
 using Beldevo.Year_2021_Rep.Unity;
+using Beldevo.Year_2021_Rep.Model;
 using Beldevo.Year_2021_Rep.Model.Enums;
 using System.Threading.Tasks;
 
@@ -114,7 +115,7 @@ namespace Beldevo.Year_2021_Rep.Module
         private void CreateAccountDatabase_DoWork(object sender, DoWorkEventArgs e)
         {
             List<string> path = new List<string>();
-            if (accountType == 0)
+            if (accountType == (int)UnitTypes.UNITTYPE_SCHOOL)
             {
                 path.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format("DB\\{0}\\{1}\\t0.zip", option.ToString(), year)));
             }
@@ -147,7 +148,7 @@ namespace Beldevo.Year_2021_Rep.Module
                             using (MemoryStream stream = new MemoryStream())
                             {
                                 int size = 2048;
-                                byte[] dataBuffer = new byte[2048];
+                                byte[] dataBuffer = new byte[size];
                                 while (true)
                                 {
                                     size = zipInputStream.Read(dataBuffer, 0, dataBuffer.Length);
@@ -296,7 +297,7 @@ namespace Beldevo.Year_2021_Rep.Module
 
                 // rootdwdm stores the unit code for account type 0 and the region code for every
                 // other type.
-                if (accountType == 0)
+                if (accountType == (int)UnitTypes.UNITTYPE_SCHOOL)
                 {
                     variable.Value = dwdm;
                 }
@@ -311,7 +312,7 @@ namespace Beldevo.Year_2021_Rep.Module
                     KeyName = "accounttype",
                     Value = accountType.ToString()
                 };
-                codeDAL.AppVarAddOrUpdate(accountTypeData, null, databaseName); ;
+                codeDAL.AppVarAddOrUpdate(accountTypeData, null, databaseName);
 
                 ReportProgress(step, "恢复学校代码完成！");
                 log.Debug("恢复学校代码完成");

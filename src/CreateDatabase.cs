@@ -123,7 +123,7 @@ namespace Beldevo.Year_2021_Rep.Module
                         using (MemoryStream stream = new MemoryStream())
                         {
                             int size = 2048;
-                            byte[] dataBuffer = new byte[2048];
+                            byte[] dataBuffer = new byte[size];
                             while (true)
                             {
                                 size = zipInputStream.Read(dataBuffer, 0, dataBuffer.Length);

@@ -76,7 +76,7 @@ namespace Beldevo.Year_2021_Rep.Module
                             using (var memoryStream = new MemoryStream())
                             {
                                 int size = 2048;
-                                byte[] data = new byte[2048];
+                                byte[] data = new byte[size];
                                 while (true)
                                 {
                                     size = zipInputStream.Read(data, 0, data.Length);

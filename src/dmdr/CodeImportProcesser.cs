@@ -246,7 +246,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                     bool goOn = false;
                     // accountType 1 checks the version against the region record, and any other
                     // value checks it against the school record.
-                    if (accountType == 1)
+                    if (accountType == (int)UnitTypes.UNITTYPE_REGION)
                     {
                         IDALRegion dalRegion = DALResolver.Instance.Resolve<IDALRegion>();
                         ModelRegionInfo modelRegion = dalRegion.Select(oldDWDM, false, regionInfo, targetDatabase);
@@ -427,7 +427,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
                             // For a school account, the package must contain the account's own
                             // school, and that school's region must be unchanged.
-                            if (accountType == 0)
+                            if (accountType == (int)UnitTypes.UNITTYPE_SCHOOL)
                             {
                                 IDALSchool dalSchool = DALResolver.Instance.Resolve<IDALSchool>();
                                 ModelSchoolInfo importSchool = dalSchool.Select(oldDWDM, false, targetDatabase, importSchoolDatatableName);
@@ -759,7 +759,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                     using (FileStream streamWriter = new FileStream(newPath, FileMode.Create, FileAccess.ReadWrite))
                                     {
                                         int size = 2048;
-                                        byte[] data = new byte[2048];
+                                        byte[] data = new byte[size];
 
                                         while (true)
                                         {
@@ -1038,7 +1038,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                         using (FileStream streamWriter = new FileStream(newPath, FileMode.Create, FileAccess.ReadWrite))
                                         {
                                             int size = 2048;
-                                            byte[] data = new byte[2048];
+                                            byte[] data = new byte[size];
 
                                             while (true)
                                             {
@@ -1133,22 +1133,22 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                                                             RegionDQDMCache.Add(ftjDQDM);
                                                         }
 
-                                                        string theInhibition = region.DQDM.Substring(0, 6) + "99C";
+                                                        string j5DQDM = region.DQDM.Substring(0, 6) + "99C";
 
                                                         // Only a nine-character code ending in seven zeros
                                                         // also gets the "99C" entry. For example,
                                                         // "110000000" yields "11000099C", while "110101000"
                                                         // gets only the A and B entries.
-                                                        if (region.DQDM.EndsWith("0000000") && !RegionDQDMCache.Contains(theInhibition))
+                                                        if (region.DQDM.EndsWith("0000000") && !RegionDQDMCache.Contains(j5DQDM))
                                                         {
                                                             CacheRegions.Add(new ModelRegionInfo()
                                                             {
-                                                                DQDM = theInhibition,
+                                                                DQDM = j5DQDM,
                                                                 DQMC = region.DQMC + "J5统计数据",
                                                                 levelNum = 3,
                                                                 UpdateTime = region.UpdateTime
                                                             });
-                                                            RegionDQDMCache.Add(theInhibition);
+                                                            RegionDQDMCache.Add(j5DQDM);
                                                         }
                                                     }
                                                 }
@@ -1435,14 +1435,14 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 //学校类型在电大与非电大间进行修改 或
                 //学校类型修改为其他级别学校 或
                 //从其他级别修改为小学
-                short toFlag = orginalSchool.XXLBDM.ToString().StartsWith("1") ? (short)1 : (short)2;
+                short originalFlag = orginalSchool.XXLBDM.ToString().StartsWith("1") ? (short)1 : (short)2;
                 // Schools are split into two groups: codes whose decimal text starts with "1", and
                 // all others. A change that crosses the groups is treated like a deletion.
-                short ImportFlag = importSchool.XXLBDM.ToString().StartsWith("1") ? (short)1 : (short)2;
+                short importFlag = importSchool.XXLBDM.ToString().StartsWith("1") ? (short)1 : (short)2;
 
                 // Moving between groups, or moving into or out of the codes listed in
                 // TVUniversitySchool, invalidates the school's data and skips every other check.
-                if (toFlag != ImportFlag || TVUniversitySchool.Contains(orginalSchool.XXLBDM) || TVUniversitySchool.Contains(importSchool.XXLBDM))
+                if (originalFlag != importFlag || TVUniversitySchool.Contains(orginalSchool.XXLBDM) || TVUniversitySchool.Contains(importSchool.XXLBDM))
                 {
                     result.AddRange(codeDAL.DeleteSchoolData_DataState_VaildTip(orginalSchool.XXDM, targetDatabaseName));
                     return result;
@@ -1451,7 +1451,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
             //编辑代码修改ZXXLB影响 
             //将学校类型 由非中心校修改为中心校
-            if (orginalSchool.ZXXLB == (short)0 || orginalSchool.ZXXLB == 1)
+            if (orginalSchool.ZXXLB == 0 || orginalSchool.ZXXLB == 1)
             {
                 if (importSchool.ZXXLB == 2)
                 {
@@ -1638,7 +1638,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                         ZXXXXDM = orginalRow.Get<string>("o_ZXXXXDM")
                     };
 
-                    ModelSchoolInfo imporSchool = new ModelSchoolInfo()
+                    ModelSchoolInfo importSchool = new ModelSchoolInfo()
                     {
                         CXFLDM = orginalRow.Get<short>("i_CXFLDM"),
                         DQDM = orginalRow.Get<string>("i_DQDM"),
@@ -1666,7 +1666,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                     if (CancellationPending)
                         return;
 
-                    sqlCommandList.AddRange(CompareToChangeData(codeDAL, oldSchool, imporSchool, schoolzxxTable, schoolimportzxxTable, targetDatabaseName));
+                    sqlCommandList.AddRange(CompareToChangeData(codeDAL, oldSchool, importSchool, schoolzxxTable, schoolimportzxxTable, targetDatabaseName));
                     if (sqlCommandList.Count > 0)
                     {
                         // Generated SQL is sent in transactions once at least 500 statements have

@@ -116,7 +116,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
             var levelNum = UserContext.Instance.AccountRegionInfo.levelNum;
 
             // Online update is disabled for type 0 accounts and for regions at level 3 or deeper.
-            if (mtype == 0)
+            if (mtype == (int)UnitTypes.UNITTYPE_SCHOOL)
             {
                 update.IsEnabled = false;
 
