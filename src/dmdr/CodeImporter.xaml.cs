@@ -234,18 +234,18 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 var dal = DALResolver.Instance.Resolve<IDALCode>();
                 var unittypevar = dal.GetAppVar("accounttype", this.targetDatabase);
                 var rootdwdm = dal.GetAppVar("rootdwdm", this.targetDatabase);
-                var dal1 = DALResolver.Instance.Resolve<IDALRegion>();
+                var regionDal = DALResolver.Instance.Resolve<IDALRegion>();
                 // rootdwdm and regioninfo are dereferenced without checks, so a missing value
                 // raises an exception that the catch reports as an update failure.
-                var regioninfo = dal1.Select(rootdwdm.Value, false, "regioninfo", this.targetDatabase);
-                var dal2 = DALResolver.Instance.Resolve<IDALSchool>();
-                var schoolnfo = dal2.Select(rootdwdm.Value, false, "", "schoolinfo");
+                var regioninfo = regionDal.Select(rootdwdm.Value, false, "regioninfo", this.targetDatabase);
+                var schoolDal = DALResolver.Instance.Resolve<IDALSchool>();
+                var schoolInfo = schoolDal.Select(rootdwdm.Value, false, "", "schoolinfo");
                 viewModel.CodeVersion = regioninfo.Ver.ToString();
                 if (Gloab.Login == "" || Gloab.Login == null)
                 {
-                    Password frm3 = new Password();
-                    frm3.OnOKHandler += OnOkPassHandler;
-                    frm3.ShowDialog();
+                    Password passwordForm = new Password();
+                    passwordForm.OnOKHandler += OnOkPassHandler;
+                    passwordForm.ShowDialog();
                 }
                 // Checked again after the dialog because the password form may close without
                 // setting a login.
@@ -253,23 +253,23 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 {
                     return;
                 }
-                string reopen = "{\"version\":\"" + viewModel.CodeVersion + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
-                string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
-                Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
+                string request = "{\"version\":\"" + viewModel.CodeVersion + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
+                string response = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", request);
+                Common.getreturn2 updateInfo = JsonConvert.DeserializeObject<Common.getreturn2>(response);
                 // A false success flag is treated as the package already being current.
-                if (!getop.success)
+                if (!updateInfo.success)
                 {
                     MessageBox.Show("您的代码包已是最新版本！");
                     return;
                 }
                 // Only the first entry returned is used; these static fields carry it into the
                 // download handler.
-                version = getop.data[0].version;
-                downurl = getop.data[0].fileId;
-                filename = getop.data[0].relativePath;
-                Choose frm = new Choose();
-                frm.OnOKHandler += OnOkChooseHandler;
-                frm.ShowDialog();
+                version = updateInfo.data[0].version;
+                downurl = updateInfo.data[0].fileId;
+                filename = updateInfo.data[0].relativePath;
+                Choose chooseForm = new Choose();
+                chooseForm.OnOKHandler += OnOkChooseHandler;
+                chooseForm.ShowDialog();
             }
             catch (Exception)
             {
@@ -281,38 +281,38 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
         public static string filename = "";
         public static string version = "";
         /// <summary>
-        /// arg2 selects the action: "gx" downloads and imports, anything else only downloads. arg3
-        /// is the target folder.
+        /// action "gx" downloads and imports, anything else only downloads; folder is the target
+        /// folder.
         /// </summary>
-        private void OnOkChooseHandler(object arg1, string arg2, string arg3)
+        private void OnOkChooseHandler(object sender, string action, string folder)
         {
             // Rejects a server-supplied file name that would resolve outside the chosen folder.
-            if (!IsInsideFolder(arg3, arg3 + "//" + filename))
+            if (!IsInsideFolder(folder, folder + "//" + filename))
             {
                 MessageBox.Show("下载失败");
                 return;
             }
-            if (arg2 == "gx")
+            if (action == "gx")
             {
 
                 
-                if (Common.Download(arg3+"//" +filename, Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
+                if (Common.Download(folder+"//" +filename, Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
                 {
-                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
-                    string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
-                    Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
+                    string request = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
+                    string response = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", request);
+                    Common.getreturn2 updateInfo = JsonConvert.DeserializeObject<Common.getreturn2>(response);
                     // The version is asked for again after download; a false flag means the
                     // downloaded version is now the latest, so the file is kept.
-                    if (!getop.success)
+                    if (!updateInfo.success)
                     {
-                        viewModel.PackageFilePath = arg3 + "//" + filename;
+                        viewModel.PackageFilePath = folder + "//" + filename;
                         OpenZip();
                     }
                     else
                     {
                         // The server still reports a newer version, so the downloaded file is
                         // removed and the user is asked to retry.
-                        Common.delete(arg3 + "//" + filename);
+                        Common.delete(folder + "//" + filename);
                         MessageBox.Show("检测到代码版本发生变动，请稍等重新下载");
                     }
                     
@@ -321,18 +321,18 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
             else
             {
                 
-                if (Common.Download(arg3+"//" + filename,  Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
+                if (Common.Download(folder+"//" + filename,  Gloab.interfaceurl + "download?fileId=" + downurl) == "ok")
                 {
-                    string reopen = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
-                    string retop = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", reopen);
-                    Common.getreturn2 getop = JsonConvert.DeserializeObject<Common.getreturn2>(retop);
-                    if (!getop.success)
+                    string request = "{\"version\":\"" + version + "\",\"year\":\"" + UserContext.Instance.CurrentYear + "\",\"passwrod\":" + JsonConvert.ToString(Gloab.Login) + "}";
+                    string response = Common.PostSend(Gloab.interfaceurl + "user/codeUpdate?", request);
+                    Common.getreturn2 updateInfo = JsonConvert.DeserializeObject<Common.getreturn2>(response);
+                    if (!updateInfo.success)
                     {
                         MessageBox.Show("下载成功");
                     }
                     else
                     {
-                        Common.delete(arg3 + "//" + filename);
+                        Common.delete(folder + "//" + filename);
                         MessageBox.Show("检测到代码版本发生变动，请稍等重新下载");
                     }
                     
@@ -363,9 +363,9 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
             }
         }
 
-        private void OnOkPassHandler(object arg1, bool arg2)
+        private void OnOkPassHandler(object sender, bool passed)
         {
-            if (!arg2)
+            if (!passed)
             {
                 MessageBox.Show("您输入的密码不正确！");
                 return;

@@ -70,14 +70,14 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 return;
             }
             string pass = passwordBox1.Password;
-            string pass1 = Common.GetMd5(pass).ToLower();
+            string passwordMd5 = Common.GetMd5(pass).ToLower();
             try
             {
-                string sendParameter = "{\"unitNumber\":\"" + UserContext.Instance.Account.DWDM + "\",\"password\":\"" + pass1 + "\",\"userName\":\"" + textBox1.Text + "\",\"timestamp\":\"" + System.Guid.NewGuid().ToString() + "\"}";
-                string sendmm = Common.Sendmm(sendParameter);
-                string sendxml = Common.PostSend(Gloab.interfaceurl + "user/userAuth?", sendmm);
-                Common.getreturn1 xmldata = JsonConvert.DeserializeObject<Common.getreturn1>(sendxml);
-                if (xmldata.success)
+                string sendParameter = "{\"unitNumber\":\"" + UserContext.Instance.Account.DWDM + "\",\"password\":\"" + passwordMd5 + "\",\"userName\":\"" + textBox1.Text + "\",\"timestamp\":\"" + System.Guid.NewGuid().ToString() + "\"}";
+                string request = Common.Sendmm(sendParameter);
+                string response = Common.PostSend(Gloab.interfaceurl + "user/userAuth?", request);
+                Common.getreturn1 authResult = JsonConvert.DeserializeObject<Common.getreturn1>(response);
+                if (authResult.success)
                 {
                     // Only the plain password from a successful check is kept in Gloab.Login.
                     Gloab.Login = pass;
