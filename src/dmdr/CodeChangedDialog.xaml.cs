@@ -108,10 +108,10 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
 
             // The same region service reads both version stamps; a null result leaves that label
             // as it was, so a missing record shows no date instead of failing.
-            var _IDALRegion = DALResolver.Instance.Resolve<DataAccess.Region.IDALRegion>();
-            ModelRegionInfo mri=new ModelRegionInfo();
+            var regionDal = DALResolver.Instance.Resolve<DataAccess.Region.IDALRegion>();
+            ModelRegionInfo mri;
             //1 获取源数据时间、版本号
-            mri = _IDALRegion.Select(UserContext.Instance.Account.DQDM, false,"regioninfo",targetDatabase);
+            mri = regionDal.Select(UserContext.Instance.Account.DQDM, false,"regioninfo",targetDatabase);
             if (mri != null)
             {
                 // Shown as date plus "(V" version ")", e.g. 2021/03/05 14:20:00(V12), so current
@@ -119,7 +119,7 @@ namespace Beldevo.Year_2021_Rep.Module.dmdr
                 txt_CrrentTime.Text = mri.UpdateTime.ToString("yyyy/MM/dd HH:mm:ss") + "(V" + mri.Ver + ")";
             }
             //2 获取导入数据 时间和版本号
-            mri = _IDALRegion.RegionImportSelect(UserContext.Instance.Account.DQDM,false,"regionimport", targetDatabase);
+            mri = regionDal.RegionImportSelect(UserContext.Instance.Account.DQDM,false,"regionimport", targetDatabase);
             if (mri != null)
             {
                 txt_UpTime.Text = mri.UpdateTime.ToString("yyyy/MM/dd HH:mm:ss") + "(V" + mri.Ver + ")";
